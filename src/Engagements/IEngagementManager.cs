@@ -1,0 +1,9 @@
+using System;
+
+namespace JalvaRo.Engagements
+{
+    internal interface IEngagementManager : IDisposable
+    {
+        void CheckForEngagements(int size);
+    }
+}

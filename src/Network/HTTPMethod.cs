@@ -1,0 +1,4 @@
+namespace JalvaRo.Network
+{
+    internal enum HTTPMethod { GET, POST }
+}

@@ -91,7 +91,7 @@ namespace Stubs
             }
             else if (route == "GET /rte/v1/desktop/engagements/fetch")
             {
-                answer = GiveEngagements(request.QueryString["ai"], out status);
+                answer = GiveEngagements(request, out status);
             }
             else if (route == "POST /rte/v1/desktop/log")
             {
@@ -144,13 +144,15 @@ namespace Stubs
         /// The engagements of the events that the visitor has sent and has not been given yet; a
         /// fetch without a visitor can't be answered.
         /// </summary>
-        private string GiveEngagements(string visitor, out int status)
+        private string GiveEngagements(HttpListenerRequest request, out int status)
         {
+            string visitor = request.QueryString["ai"];
             status = string.IsNullOrEmpty(visitor) ? 400 : 204;
             if (status == 400)
             {
                 return null;
             }
+            _output.WriteLine($"engagements visitor={visitor} context={request.QueryString["gcx"]}");
             HashSet<string> given = EventsOf(_givenEvents, visitor);
             JArray due = new JArray();
             foreach (string eventName in EventsOf(_sentEvents, visitor))

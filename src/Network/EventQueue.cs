@@ -20,7 +20,6 @@ namespace JalvaRo.Network
         public event EventHandler<FlushEventArgs> DidFinishFlushEvents;
         private static readonly JsonSerializerSettings FileSettings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
         private readonly IClientInternal _client;
-        private readonly INetworkPerformerFactory _networkFactory;
         private readonly List<BaseAction> _actions;
         private readonly string _path;
         private readonly AutoResetEvent _wake = new AutoResetEvent(false);
@@ -32,7 +31,6 @@ namespace JalvaRo.Network
         internal EventQueue(IClientInternal client, INetworkPerformerFactory networkFactory)
         {
             _client = client;
-            _networkFactory = networkFactory;
             _path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "JalvaRo", client.WriteKey + ".json");
             _actions = File.Exists(_path)
                 ? JsonConvert.DeserializeObject<List<BaseAction>>(File.ReadAllText(_path), FileSettings)
@@ -46,7 +44,7 @@ namespace JalvaRo.Network
                 {
                     INetworkPerformer old = _networkPerformer;
                     _proxy = proxy;
-                    _networkPerformer = _networkFactory.GetNetworkPerformer(_client.Config.Timeout, Config.GetDefaultUserAgent(), proxy);
+                    _networkPerformer = networkFactory.GetNetworkPerformer(_client.Config.Timeout, Config.GetDefaultUserAgent(), proxy);
                     old.Dispose();
                 }
             };

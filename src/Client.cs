@@ -64,12 +64,9 @@ namespace JalvaRo
             Enqueue(new Track(VeltefenID, eventName, properties));
         }
 
-        /// <summary>
-        /// Nothing is queued while the client is disabled, here or by the remote client section.
-        /// </summary>
         private void Enqueue(BaseAction action)
         {
-            if (!Config.Enabled || _remoteConfig.Configuration?.Client?.Enabled == false)
+            if (!_queue.ClientEnabled)
             {
                 return;
             }

@@ -55,6 +55,11 @@ namespace JalvaRo.Network
         private ConnectionConfig Connection => _client.RemoteConfig.Configuration?.Connection ?? new ConnectionConfig();
 
         /// <summary>
+        /// Disabled here or by the remote client section, the client neither queues nor sends.
+        /// </summary>
+        internal bool ClientEnabled => _client.Config.Enabled && _client.RemoteConfig.Configuration?.Client?.Enabled != false;
+
+        /// <summary>
         /// Reaching the threshold (1 when batching is off) sends at once, unless a failed send is
         /// backing off.
         /// </summary>
@@ -94,7 +99,7 @@ namespace JalvaRo.Network
             while (!_disposed)
             {
                 _wake.WaitOne(_failures == 0 ? Batch.Sleep : RetryWait(Connection, _failures));
-                if (!_disposed && _client.Config.Enabled && _client.RemoteConfig.Configuration?.Client?.Enabled != false)
+                if (!_disposed && ClientEnabled)
                 {
                     Flush();
                 }
@@ -108,6 +113,7 @@ namespace JalvaRo.Network
         private void Flush()
         {
             List<string> batch = new List<string>();
+            int maxBytes = Connection.MaxRequestSizeBytes;
             lock (_actions)
             {
                 int bytes = 2;
@@ -115,7 +121,7 @@ namespace JalvaRo.Network
                 {
                     string json = JsonConvert.SerializeObject(action);
                     bytes += Encoding.UTF8.GetByteCount(json) + (batch.Count > 0 ? 1 : 0);
-                    if (batch.Count > 0 && bytes > Connection.MaxRequestSizeBytes)
+                    if (batch.Count > 0 && bytes > maxBytes)
                     {
                         break;
                     }

@@ -147,9 +147,9 @@ namespace Stubs
         private string GiveEngagements(HttpListenerRequest request, out int status)
         {
             string visitor = request.QueryString["ai"];
-            status = string.IsNullOrEmpty(visitor) ? 400 : 204;
-            if (status == 400)
+            if (string.IsNullOrEmpty(visitor))
             {
+                status = 400;
                 return null;
             }
             _output.WriteLine($"engagements visitor={visitor} context={request.QueryString["gcx"]}");

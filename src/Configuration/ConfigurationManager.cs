@@ -50,6 +50,7 @@ namespace JalvaRo.Configuration
 
             // The backoff starts over on each restart.
             _refreshAttempt = 1;
+            _currentRefreshRate = 5;
             _continue = new CancellationTokenSource();
             _thread = new Thread(StartFetchCycle)
             {

@@ -21,6 +21,7 @@ namespace JalvaRo.Engagements
         internal readonly INetworkPerformer _networkPerformer;
         private bool _engagementShown = false;
         private bool _engagementRendered = false;
+        private int _engagementCount = 0;
         internal EngagementManager(IClientInternal client, INetworkPerformerFactory networkFactory, IFlushHandler flushHandler = null)
         {
             _client = client;
@@ -65,14 +66,16 @@ namespace JalvaRo.Engagements
 
         /// <summary>
         /// If the engagement has not reported being rendered within SECONDS_TO_DISPLAY (5 s), the
-        /// flag is cleared so later checks are not blocked forever.
+        /// flag is cleared so later checks are not blocked forever. A timer left from an earlier
+        /// engagement does nothing.
         /// </summary>
         private void StartDisplayTimer()
         {
+            int engagement = ++_engagementCount;
             Task.Delay(TimeSpan.FromSeconds(SECONDS_TO_DISPLAY))
                 .ContinueWith(t =>
                 {
-                    if (!_engagementRendered)
+                    if (!_engagementRendered && engagement == _engagementCount)
                     {
                         Logger.Debug("Engagement failed to rendered. aborting it");
                         _engagementShown = false;
@@ -171,12 +174,12 @@ namespace JalvaRo.Engagements
             // The first six parameters are always present, even if empty; the AddQueryParam ones
             // appear only when they have a value.
             uri.Query = string.Concat(
-                            "ai=", _client.VeltefenID,
-                            "&s=", _client.SessionId,
-                            "&p=", _client.WriteKey,
-                            "&pl=", _client.Config?.DesktopContext?.OSInfo?.Platform,
-                            "&pv=", _client.Config?.DesktopContext?.OSInfo?.Version,
-                            "&sdk=", _client.Config?.DesktopContext?.LibraryInfo?.Version,
+                            "ai=", Uri.EscapeDataString(_client.VeltefenID ?? string.Empty),
+                            "&s=", Uri.EscapeDataString(_client.SessionId ?? string.Empty),
+                            "&p=", Uri.EscapeDataString(_client.WriteKey ?? string.Empty),
+                            "&pl=", Uri.EscapeDataString(_client.Config?.DesktopContext?.OSInfo?.Platform ?? string.Empty),
+                            "&pv=", Uri.EscapeDataString(_client.Config?.DesktopContext?.OSInfo?.Version ?? string.Empty),
+                            "&sdk=", Uri.EscapeDataString(_client.Config?.DesktopContext?.LibraryInfo?.Version ?? string.Empty),
                             AddQueryParam("ain", _client.Config?.DesktopContext?.AppInfo?.Name),
                             AddQueryParam("aiv", _client.Config?.DesktopContext?.AppInfo?.Version),
                             AddQueryParam("ait", _client.Config?.DesktopContext?.AppInfo?.Type.ToString()),
@@ -213,7 +216,7 @@ namespace JalvaRo.Engagements
         }
         private string AddQueryParam(string key, string value)
         {
-            return !String.IsNullOrEmpty(value) ? $"&{key}={ value }" : string.Empty;
+            return !String.IsNullOrEmpty(value) ? $"&{key}={ Uri.EscapeDataString(value) }" : string.Empty;
         }
     }
 }

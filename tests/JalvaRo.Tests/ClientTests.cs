@@ -122,11 +122,11 @@ namespace JalvaRo.Tests
             Client client = Start("test-engagements");
             List<string> received = new List<string>();
             client.EngagementsReceived += (sender, json) => received.Add(json);
-            client.GlobalContext["plan"] = "trial";
+            client.GlobalContext["plan"] = "trial & pro #1";
             client.Track("upgrade_clicked");
             WaitFor(() => received.Count == 1);
             Assert.Contains("eng-upgrade", received[0]);
-            Assert.Contains($"engagements visitor={client.VeltefenID} context={{\"plan\":\"trial\"}}", Printed);
+            Assert.Contains($"engagements visitor={client.VeltefenID} context={{\"plan\":\"trial & pro #1\"}}", Printed);
 
             client.Track("report_exported");
             WaitFor(() => Printed.Contains("event=report_exported"));

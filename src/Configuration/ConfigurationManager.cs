@@ -88,7 +88,7 @@ namespace JalvaRo.Configuration
             var refreshRate = Configuration?.Client?.Refresh;
             if (refreshRate == null)
             {
-                _currentRefreshRate = (int)(_currentRefreshRate * Math.Pow(2, _refreshAttempt++));
+                _currentRefreshRate = (int)(_currentRefreshRate * Math.Pow(_refreshFactor, _refreshAttempt++));
                 refreshRate = Math.Min(_currentRefreshRate, ClientConfig.RemoteRefreshDefault);
                 // Once the cap is passed the rate is pinned and the attempt stepped back, so the
                 // wait stays at the cap instead of growing.

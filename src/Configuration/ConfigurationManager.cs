@@ -63,9 +63,8 @@ namespace JalvaRo.Configuration
 
         private void StartFetchCycle(object token)
         {
-            if (token is CancellationToken)
+            if (token is CancellationToken ctoken)
             {
-                CancellationToken ctoken = (CancellationToken)token;
                 while (!ctoken.IsCancellationRequested)
                 {
                     // When the client is disabled the loop keeps sleeping without fetching, so

@@ -19,13 +19,14 @@ namespace JalvaRo.Configuration
         /// <summary>
         /// Starting wait in seconds for the backoff when the server has given no refresh value.
         /// </summary>
-        private int _currentRefreshRate = 5;
+        private int _currentRefreshRate = _initialRefreshRate;
         private int _refreshAttempt = 1;
         private IClientInternal Client { get; }
 
         private CancellationTokenSource _continue;
         private Thread _thread;
         private const int _refreshFactor = 2;
+        private const int _initialRefreshRate = 5;
 
         public ConfigurationManager(IClientInternal client, INetworkPerformerFactory networkFactory)
         {
@@ -50,7 +51,7 @@ namespace JalvaRo.Configuration
 
             // The backoff starts over on each restart.
             _refreshAttempt = 1;
-            _currentRefreshRate = 5;
+            _currentRefreshRate = _initialRefreshRate;
             _continue = new CancellationTokenSource();
             _thread = new Thread(StartFetchCycle)
             {
